@@ -9,7 +9,7 @@
    Marshal.GetLastWin32Error. */
 void *LoadLibrary(const char16_t *fileName)
 {
-    char *path = utf16_to_utf8(fileName);
+    char *path = Utf16ToUtf8(fileName);
     errno = 0;
     void *module = dlopen(path, RTLD_NOW);
     if (module == NULL && errno == 0)

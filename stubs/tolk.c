@@ -33,7 +33,7 @@ void Tolk_Unload(void)
 /* espeak-ng speaks synchronously, so interrupt has nothing to cut. */
 int Tolk_Output(const char16_t *text, int interrupt)
 {
-    char *utf8 = utf16_to_utf8(text);
+    char *utf8 = Utf16ToUtf8(text);
     char *wav = getenv("TOLK_WAV");
     char *toFile[] = { "espeak-ng", "-w", wav, "--", utf8, NULL };
     char *aloud[] = { "espeak-ng", "--", utf8, NULL };

@@ -4,7 +4,7 @@
 #include <stdlib.h>
 #include <uchar.h>
 
-static char *utf16_to_utf8(const char16_t *text)
+static char *Utf16ToUtf8(const char16_t *text)
 {
     size_t length = 0;
     while (text[length] != 0)
