@@ -167,13 +167,19 @@ namespace ValneRia.LethalSpeechOutput
 
         public static void Shutdown()
         {
-            // Null if Initialize never reached InitializeTolk, in which case Tolk was never loaded
-            // and must not be unloaded.
+            // Null if Initialize never reached InitializeTolk or Shutdown already ran, in which
+            // case Tolk is not loaded and must not be unloaded.
             if (Tolk_Unload != null)
             {
                 Tolk_Unload();
                 Debug.Log("Tolk unloaded.");
             }
+
+            // The library is freed below, so no later call may reach it through these.
+            Tolk_Load = null;
+            Tolk_Unload = null;
+            Tolk_Output = null;
+            Tolk_DetectScreenReader = null;
 
             // Free all loaded DLLs
             foreach (var dll in loadedDlls.Values)
@@ -205,8 +211,8 @@ namespace ValneRia.LethalSpeechOutput
                 return;
             }
 
-            // Null when Tolk failed to load, so speech is skipped with a warning instead of
-            // throwing.
+            // Null when Tolk failed to load or was unloaded, so speech is skipped with a warning
+            // instead of throwing.
             if (Tolk_Output != null)
             {
                 // With interrupt set, speech already in progress is cut off instead of queued.
@@ -226,8 +232,8 @@ namespace ValneRia.LethalSpeechOutput
                 IntPtr result = Tolk_DetectScreenReader();
                 return result != IntPtr.Zero ? Marshal.PtrToStringUni(result) : "None";
             }
-            // This text is returned when Tolk never loaded, unlike "None", which means Tolk loaded
-            // but found no reader.
+            // This text is returned when Tolk never loaded or was unloaded, unlike "None", which
+            // means Tolk loaded but found no reader.
             return "No screen reader detected";
         }
     }

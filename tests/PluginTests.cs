@@ -106,6 +106,10 @@ namespace Lethal_Speech_Output.Tests
             Assert.Contains("Tolk unloaded.", log);
             Assert.Contains("All DLLs unloaded.", log);
             Assert.False(Directory.Exists(Path.Combine(Path.GetTempPath(), "LethalSpeechOutput")));
+
+            // After OnDestroy the freed library must not be called.
+            SpeechSynthesizer.SpeakText("Hello there");
+            Assert.Equal("No screen reader detected", SpeechSynthesizer.DetectScreenReader());
         }
     }
 }
