@@ -7,10 +7,9 @@ using UnityEngine;
 namespace ValneRia.LethalSpeechOutput
 {
     /// <summary>
-    /// Registers the add-on with BepInEx; the GUID here must match modGUID, which names the log
-    /// source.
+    /// Registers the add-on with BepInEx under modGUID, which also names the log source.
     /// </summary>
-    [BepInPlugin("ValneRia.LethalSpeechOutput", "Lethal Speech Output", "1.0.0")]
+    [BepInPlugin(modGUID, modName, modVersion)]
     public class LethalSpeechOutput : BaseUnityPlugin
     {
         private const string modGUID = "ValneRia.LethalSpeechOutput";
